@@ -146,7 +146,7 @@ namespace secure
                 bufferOut = memoryStream;		//this is the output stream in memory
 
 				totalLen = fileIn.Length + 3;
-				bufferOut.SetLength(totalLen + 3);
+				bufferOut.SetLength(totalLen);
 				cryptoService.Key = key;
 				cryptoService.IV = IV;
 				byte[] bInL = new byte[totalLen];
@@ -412,6 +412,7 @@ namespace secure
 					rdlen += length;
 				}
 				cryptoStream.FlushFinalBlock();
+                memoryStream_Out.Position = 0;
                 StreamReader streamReader = new StreamReader(memoryStream_Out);
 				buffer = streamReader.ReadToEnd();
 				fileIn.Close();
@@ -631,7 +632,7 @@ namespace secure
                     bufferOut = memoryStream;		//this is the output stream in memory
 
                     totalLen = fileIn.Length + 3;
-                    bufferOut.SetLength(totalLen + 3);
+                    bufferOut.SetLength(totalLen);
                     cryptoService.Key = key;
                     cryptoService.IV = IV;
                     byte[] bInL = new byte[totalLen];
@@ -825,6 +826,7 @@ namespace secure
                     long totalLenL = arrayComp.Length;
                     byte[] bInL = new byte[1024];
                     MemoryStream memoryStreamInL = new MemoryStream(arrayComp);
+                    bufferOut.SetLength(0);
                     CryptoStream cryptoStreamL = new CryptoStream(bufferOut, cryptoService.CreateEncryptor(),
                         CryptoStreamMode.Write);
                     while (rdlenL < totalLenL)
@@ -1030,6 +1032,7 @@ namespace secure
                         rdlenL += lengthL;
                     }
                     cryptoStreamL.FlushFinalBlock();
+                    memoryStreamOutL.Position = 0;
                     StreamReader streamReader = new StreamReader(memoryStreamOutL);
                     buffer = streamReader.ReadToEnd();
                     fileIn.Close();
@@ -1058,6 +1061,7 @@ namespace secure
                         rdlen += length;
                     }
                     cryptoStream.FlushFinalBlock();
+                    memoryStream_Out.Position = 0;
                     StreamReader streamReader = new StreamReader(memoryStream_Out);
                     buffer = streamReader.ReadToEnd();
                     fileIn.Close();
