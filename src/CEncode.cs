@@ -147,6 +147,7 @@ namespace secure
 
 				totalLen = fileIn.Length + 3;
 				bufferOut.SetLength(totalLen);
+				bufferOut.Position = 0;
 				cryptoService.Key = key;
 				cryptoService.IV = IV;
 				byte[] bInL = new byte[totalLen];
@@ -274,6 +275,7 @@ namespace secure
 				bufferOut = memoryStreamOut;
 				totalLen = bufferIn.Length;
 				bufferOut.SetLength(totalLen + 3);
+				bufferOut.Position = 0;
 				byteIn = new byte[bufferOut.Length];
 				byteIn[0] = 0xEF;		// UTF-8 byte order mark
 				byteIn[1] = 0xBB;
@@ -412,9 +414,7 @@ namespace secure
 					rdlen += length;
 				}
 				cryptoStream.FlushFinalBlock();
-                memoryStream_Out.Position = 0;
-                StreamReader streamReader = new StreamReader(memoryStream_Out);
-				buffer = streamReader.ReadToEnd();
+				buffer = Convert.ToBase64String(memoryStream_Out.ToArray());
 				fileIn.Close();
             }
             catch (CCustomException cEx)
@@ -508,7 +508,7 @@ namespace secure
                 {
                     rdlen = length = 0;
                     fileIn = new FileStream(filePath, FileMode.Open, FileAccess.Read);
-                    fileOut = new FileStream(outputFileName, FileMode.CreateNew, FileAccess.Write);
+                    fileOut = new FileStream(outputFileName, FileMode.Create, FileAccess.Write);
                     fileOut.SetLength(0);
                     totalLen = fileIn.Length;
                     cryptoService.Key = key;
@@ -633,6 +633,7 @@ namespace secure
 
                     totalLen = fileIn.Length + 3;
                     bufferOut.SetLength(totalLen);
+                    bufferOut.Position = 0;
                     cryptoService.Key = key;
                     cryptoService.IV = IV;
                     byte[] bInL = new byte[totalLen];
@@ -844,6 +845,7 @@ namespace secure
                     bufferOut = memoryStreamOut;
                     totalLen = bufferIn.Length;
                     bufferOut.SetLength(totalLen + 3);
+                    bufferOut.Position = 0;
                     byteIn = new byte[bufferOut.Length];
                     byteIn[0] = 0xEF;		// UTF-8 byte order mark
                     byteIn[1] = 0xBB;
@@ -1032,9 +1034,7 @@ namespace secure
                         rdlenL += lengthL;
                     }
                     cryptoStreamL.FlushFinalBlock();
-                    memoryStreamOutL.Position = 0;
-                    StreamReader streamReader = new StreamReader(memoryStreamOutL);
-                    buffer = streamReader.ReadToEnd();
+                    buffer = Convert.ToBase64String(memoryStreamOutL.ToArray());
                     fileIn.Close();
                 }
                 else
@@ -1061,9 +1061,7 @@ namespace secure
                         rdlen += length;
                     }
                     cryptoStream.FlushFinalBlock();
-                    memoryStream_Out.Position = 0;
-                    StreamReader streamReader = new StreamReader(memoryStream_Out);
-                    buffer = streamReader.ReadToEnd();
+                    buffer = Convert.ToBase64String(memoryStream_Out.ToArray());
                     fileIn.Close();
                 }
             }

@@ -54,7 +54,7 @@ namespace Secure.Tests
         {
             foreach (int length in lengths)
             {
-                string encrypted = NewPath();
+                string encrypted = Write(new byte[2000]);
                 string decrypted = Write(new byte[2000]);
                 if (compress == null)
                 {
@@ -76,6 +76,7 @@ namespace Secure.Tests
             foreach (int length in lengths)
             {
                 MemoryStream encrypted = new MemoryStream();
+                encrypted.Write(new byte[2000]);
                 string decrypted = NewPath();
                 if (compress == null)
                 {
@@ -118,6 +119,7 @@ namespace Secure.Tests
             foreach (int length in lengths)
             {
                 MemoryStream encrypted = new MemoryStream();
+                encrypted.Write(new byte[2000]);
                 MemoryStream decrypted = new MemoryStream(new byte[2000]);
                 if (compress == null)
                 {
@@ -154,26 +156,25 @@ namespace Secure.Tests
             }
         }
 
-        // The text is the file that EncryptFile(MemoryStream, outputFileName, ...) writes for the same bytes, read as text.
+        // The text is the encrypted bytes in Base64.
         [Theory, InlineData(null), InlineData(false), InlineData(true)]
-        public void FileToEncryptedText(bool? compress)
+        public void FileToEncryptedTextAndBack(bool? compress)
         {
             foreach (int length in lengths)
             {
                 string text = String.Empty;
-                string encrypted = NewPath();
+                byte[] decrypted = new byte[0];
                 if (compress == null)
                 {
                     secure.EncryptFile(Write(Data(length)), ref text, key, IV);
-                    secure.EncryptFile(new MemoryStream(Data(length)), encrypted, key, IV);
+                    secure.DecryptFile(Convert.FromBase64String(text), ref decrypted, key, IV);
                 }
                 else
                 {
                     secure.EncryptFile(Write(Data(length)), ref text, key, IV, compress.Value);
-                    secure.EncryptFile(new MemoryStream(Data(length)), encrypted, key, IV, compress.Value);
+                    secure.DecryptFile(Convert.FromBase64String(text), ref decrypted, key, IV, compress.Value);
                 }
-                Assert.NotEmpty(text);
-                Assert.Equal(File.ReadAllText(encrypted), text);
+                Assert.Equal(Data(length), decrypted);
             }
         }
 
