@@ -24,7 +24,7 @@ namespace secure
         {
             try
             {
-                bIn = new byte[1024];
+                bIn = new byte[CSecureConstants.READ_SIZE];
                 rdlen = 0;
             }
             catch
@@ -77,7 +77,7 @@ namespace secure
 
 				while (rdlen < totalLen)
 				{
-					length = fileIn.Read(bIn, 0, 1024);
+					length = fileIn.Read(bIn, 0, CSecureConstants.READ_SIZE);
 					cryptoStream.Write(bIn, 0, length);
 					rdlen += length;
 				}
@@ -162,7 +162,7 @@ namespace secure
 
 				while (rdlen < totalLen)
 				{
-					length = bufferIn.Read(bIn, 0, 1024);
+					length = bufferIn.Read(bIn, 0, CSecureConstants.READ_SIZE);
 					cryptoStream.Write(bIn, 0, length);	
 					rdlen += length;
 				}
@@ -225,7 +225,7 @@ namespace secure
 
 				while (rdlen < byteIn.Length)
 				{
-					length = bufferIn.Read(bIn,0,1024);
+					length = bufferIn.Read(bIn,0,CSecureConstants.READ_SIZE);
 					cryptoStream.Write(bIn, 0, length);
 					rdlen += length;
 				}
@@ -288,7 +288,7 @@ namespace secure
 
 				while (rdlen < byteIn.Length)
 				{
-					length = memoryStream_In.Read(bIn,0,1024);
+					length = memoryStream_In.Read(bIn,0,CSecureConstants.READ_SIZE);
 					cryptoStream.Write(bIn,0,length);
 					rdlen += length;
 				}
@@ -343,7 +343,7 @@ namespace secure
 
 				while (rdlen < totalLen)
 				{
-					length = bIn.Read(this.bIn,0,1024);
+					length = bIn.Read(this.bIn,0,CSecureConstants.READ_SIZE);
 					cryptoStream.Write(this.bIn,0,length);
 					rdlen += length;
 				}
@@ -409,7 +409,7 @@ namespace secure
 				cryptoStream = new CryptoStream(memoryStream_Out, cryptoService.CreateEncryptor(), CryptoStreamMode.Write);
 				while (rdlen < totalLen)
 				{
-					length = memoryStream_In.Read(this.bIn,0,1024);
+					length = memoryStream_In.Read(this.bIn,0,CSecureConstants.READ_SIZE);
 					cryptoStream.Write(this.bIn,0,length);
 					rdlen += length;
 				}
@@ -484,7 +484,7 @@ namespace secure
                     int lengthL = 0;
                     long totalLenL = arrayComp.Length;
                     byte[] arrayOut = null;
-                    byte[] bInL = new byte[1024];
+                    byte[] bInL = new byte[CSecureConstants.READ_SIZE];
                     MemoryStream memoryStreamInL = new MemoryStream(arrayComp);
                     MemoryStream memoryStreamOutL = new MemoryStream();
                     memoryStreamOutL.SetLength(0);
@@ -493,7 +493,7 @@ namespace secure
                     CryptoStream cryptoStreamL = new CryptoStream(memoryStreamOutL,cryptoService.CreateEncryptor(), CryptoStreamMode.Write);
                     while(rdlenL < totalLenL)                    
 				    {
-					    lengthL = memoryStreamInL.Read(bInL, 0, 1024);
+					    lengthL = memoryStreamInL.Read(bInL, 0, CSecureConstants.READ_SIZE);
 					    cryptoStreamL.Write(bInL, 0, lengthL);
 					    rdlenL += lengthL;
 				    }
@@ -517,7 +517,7 @@ namespace secure
 
                     while (rdlen < totalLen)
                     {
-                        length = fileIn.Read(bIn, 0, 1024);
+                        length = fileIn.Read(bIn, 0, CSecureConstants.READ_SIZE);
                         cryptoStream.Write(bIn, 0, length);
                         rdlen += length;
                     }
@@ -607,7 +607,7 @@ namespace secure
                     arrayComp = ms.ToArray();
                     long rdlenL = 0;
                     int lengthL = 0;
-                    byte[] bufferInL = new byte[1024];
+                    byte[] bufferInL = new byte[CSecureConstants.READ_SIZE];
                     MemoryStream memoryStreamInL = new MemoryStream(arrayComp);
                     MemoryStream memoryStreamOutL = new MemoryStream();
                     memoryStreamOutL.SetLength(0);
@@ -615,7 +615,7 @@ namespace secure
 
                     while (rdlenL < arrayComp.Length)
                     {
-                        lengthL = memoryStreamInL.Read(bufferInL, 0, 1024);
+                        lengthL = memoryStreamInL.Read(bufferInL, 0, CSecureConstants.READ_SIZE);
                         cryptoStreamL.Write(bufferInL, 0, lengthL);
                         rdlenL += lengthL;
                     }
@@ -648,7 +648,7 @@ namespace secure
 
                     while (rdlen < totalLen)
                     {
-                        length = bufferIn.Read(bIn, 0, 1024);
+                        length = bufferIn.Read(bIn, 0, CSecureConstants.READ_SIZE);
                         cryptoStream.Write(bIn, 0, length);
                         rdlen += length;
                     }
@@ -719,7 +719,7 @@ namespace secure
                     int lengthL = 0;
                     long totalLenL = arrayComp.Length;
                     byte[] arrayOut = null;
-                    byte[] bInL = new byte[1024];
+                    byte[] bInL = new byte[CSecureConstants.READ_SIZE];
                     MemoryStream memoryStreamInL = new MemoryStream(arrayComp);
                     MemoryStream memoryStreamOutL = new MemoryStream();
                     memoryStreamOutL.SetLength(0);
@@ -727,7 +727,7 @@ namespace secure
                         cryptoService.CreateEncryptor(), CryptoStreamMode.Write);
                     while (rdlenL < totalLenL)
                     {
-                        lengthL = memoryStreamInL.Read(bInL, 0, 1024);
+                        lengthL = memoryStreamInL.Read(bInL, 0, CSecureConstants.READ_SIZE);
                         cryptoStreamL.Write(bInL, 0, lengthL);
                         rdlenL += lengthL;
                     }
@@ -756,7 +756,7 @@ namespace secure
 
                     while (rdlen < byteIn.Length)
                     {
-                        length = bufferIn.Read(bIn, 0, 1024);
+                        length = bufferIn.Read(bIn, 0, CSecureConstants.READ_SIZE);
                         cryptoStream.Write(bIn, 0, length);
                         rdlen += length;
                     }
@@ -825,14 +825,14 @@ namespace secure
                     long rdlenL = 0;
                     int lengthL = 0;
                     long totalLenL = arrayComp.Length;
-                    byte[] bInL = new byte[1024];
+                    byte[] bInL = new byte[CSecureConstants.READ_SIZE];
                     MemoryStream memoryStreamInL = new MemoryStream(arrayComp);
                     bufferOut.SetLength(0);
                     CryptoStream cryptoStreamL = new CryptoStream(bufferOut, cryptoService.CreateEncryptor(),
                         CryptoStreamMode.Write);
                     while (rdlenL < totalLenL)
                     {
-                        lengthL = memoryStreamInL.Read(bInL, 0, 1024);
+                        lengthL = memoryStreamInL.Read(bInL, 0, CSecureConstants.READ_SIZE);
                         cryptoStreamL.Write(bInL, 0, lengthL);
                         rdlenL += lengthL;
                     }
@@ -858,7 +858,7 @@ namespace secure
 
                     while (rdlen < byteIn.Length)
                     {
-                        length = memoryStream_In.Read(bIn, 0, 1024);
+                        length = memoryStream_In.Read(bIn, 0, CSecureConstants.READ_SIZE);
                         cryptoStream.Write(bIn, 0, length);
                         rdlen += length;
                     }
@@ -916,7 +916,7 @@ namespace secure
                     long rdlenL = 0;
                     int lengthL = 0;
                     long totalLenL = arrayComp.Length;
-                    byte[] bInL = new byte[1024];
+                    byte[] bInL = new byte[CSecureConstants.READ_SIZE];
                     MemoryStream memoryStreamInL = new MemoryStream(arrayComp);
                     MemoryStream memoryStreamOutL = new MemoryStream();
                     memoryStreamOutL.SetLength(totalLenL);
@@ -924,7 +924,7 @@ namespace secure
                         cryptoService.CreateEncryptor(), CryptoStreamMode.Write);
                     while (rdlenL < totalLenL)
                     {
-                        lengthL = memoryStreamInL.Read(bInL, 0, 1024);
+                        lengthL = memoryStreamInL.Read(bInL, 0, CSecureConstants.READ_SIZE);
                         cryptoStreamL.Write(bInL, 0, lengthL);
                         rdlenL += lengthL;
                     }
@@ -950,7 +950,7 @@ namespace secure
 
                     while (rdlen < totalLen)
                     {
-                        length = bIn.Read(this.bIn, 0, 1024);
+                        length = bIn.Read(this.bIn, 0, CSecureConstants.READ_SIZE);
                         cryptoStream.Write(this.bIn, 0, length);
                         rdlen += length;
                     }
@@ -1019,7 +1019,7 @@ namespace secure
                     long rdlenL = 0;
                     int lengthL = 0;
                     long totalLenL = arrayComp.Length;
-                    byte[] bufferInL = new byte[1024];
+                    byte[] bufferInL = new byte[CSecureConstants.READ_SIZE];
                     MemoryStream memoryStreamInL = new MemoryStream(arrayComp);
                     MemoryStream memoryStreamOutL = new MemoryStream();
                     cryptoService.Key = key;
@@ -1029,7 +1029,7 @@ namespace secure
 
                     while (rdlenL < totalLenL)
                     {
-                        lengthL = memoryStreamInL.Read(bufferInL, 0, 1024);
+                        lengthL = memoryStreamInL.Read(bufferInL, 0, CSecureConstants.READ_SIZE);
                         cryptoStreamL.Write(bufferInL, 0, lengthL);
                         rdlenL += lengthL;
                     }
@@ -1056,7 +1056,7 @@ namespace secure
                     cryptoStream = new CryptoStream(memoryStream_Out, cryptoService.CreateEncryptor(), CryptoStreamMode.Write);
                     while (rdlen < totalLen)
                     {
-                        length = memoryStream_In.Read(this.bIn, 0, 1024);
+                        length = memoryStream_In.Read(this.bIn, 0, CSecureConstants.READ_SIZE);
                         cryptoStream.Write(this.bIn, 0, length);
                         rdlen += length;
                     }
