@@ -145,7 +145,7 @@ namespace secure
 				
                 bufferOut = memoryStream;		//this is the output stream in memory
 
-				totalLen = fileIn.Length + 3;
+				totalLen = fileIn.Length + CSecureConstants.UTF8_BOM_SIZE;
 				bufferOut.SetLength(totalLen);
 				bufferOut.Position = 0;
 				cryptoService.Key = key;
@@ -156,7 +156,7 @@ namespace secure
 				byteIn[0] = 0xEF;		// UTF-8 byte order mark
 				byteIn[1] = 0xBB;
 				byteIn[2] = 0xBF;
-				Array.Copy(bInL, 0, byteIn, 3, fileIn.Length);
+				Array.Copy(bInL, 0, byteIn, CSecureConstants.UTF8_BOM_SIZE, fileIn.Length);
 				bufferIn = new MemoryStream(byteIn);
 				cryptoStream = new CryptoStream(bufferOut, cryptoService.CreateEncryptor(), CryptoStreamMode.Write);
 
@@ -213,11 +213,11 @@ namespace secure
 				fileOut.SetLength(0);
 				totalLen = memoryStream.Length;
 				memoryStream.SetLength(memoryStream.Length);
-				byteIn = new byte[totalLen + 3];
+				byteIn = new byte[totalLen + CSecureConstants.UTF8_BOM_SIZE];
 				byteIn[0] = 0xEF;		// UTF-8 byte order mark
 				byteIn[1] = 0xBB;
 				byteIn[2] = 0xBF;
-				Array.Copy(memoryStream.ToArray(), 0, byteIn, 3, memoryStream.Length);
+				Array.Copy(memoryStream.ToArray(), 0, byteIn, CSecureConstants.UTF8_BOM_SIZE, memoryStream.Length);
 				cryptoService.Key = key;
 				cryptoService.IV = IV;
 				bufferIn = new MemoryStream(byteIn);
@@ -274,13 +274,13 @@ namespace secure
 				bufferIn = memoryStreamIn;
 				bufferOut = memoryStreamOut;
 				totalLen = bufferIn.Length;
-				bufferOut.SetLength(totalLen + 3);
+				bufferOut.SetLength(totalLen + CSecureConstants.UTF8_BOM_SIZE);
 				bufferOut.Position = 0;
 				byteIn = new byte[bufferOut.Length];
 				byteIn[0] = 0xEF;		// UTF-8 byte order mark
 				byteIn[1] = 0xBB;
 				byteIn[2] = 0xBF;
-				Array.Copy(bufferIn.ToArray(), 0, byteIn, 3, bufferIn.Length);
+				Array.Copy(bufferIn.ToArray(), 0, byteIn, CSecureConstants.UTF8_BOM_SIZE, bufferIn.Length);
 				cryptoService.Key = key;
 				cryptoService.IV = IV;
 				MemoryStream memoryStream_In = new MemoryStream(byteIn);
@@ -328,14 +328,14 @@ namespace secure
                 }
 
                 rdlen = length = 0;
-				totalLen = bufferIn.Length + 3;
+				totalLen = bufferIn.Length + CSecureConstants.UTF8_BOM_SIZE;
 				cryptoService.Key = key;
 				cryptoService.IV = IV;
 				byteIn = new byte[totalLen];
 				byteIn[0] = 0xEF;		// UTF-8 byte order mark
 				byteIn[1] = 0xBB;
 				byteIn[2] = 0xBF;
-				Array.Copy(bufferIn, 0, byteIn, 3, bufferIn.Length);
+				Array.Copy(bufferIn, 0, byteIn, CSecureConstants.UTF8_BOM_SIZE, bufferIn.Length);
 				MemoryStream bIn = new MemoryStream(byteIn);
 				MemoryStream bOut = new MemoryStream();
 				bOut.SetLength(byteIn.Length);
@@ -394,7 +394,7 @@ namespace secure
 
                 fileIn = new FileStream(fileName, FileMode.Open, FileAccess.Read);
 				rdlen = length = 0;
-                totalLen = fileIn.Length + 3;
+                totalLen = fileIn.Length + CSecureConstants.UTF8_BOM_SIZE;
 				cryptoService.Key = key;
 				cryptoService.IV = IV;
 				byte[] bIn = new byte[totalLen];
@@ -403,7 +403,7 @@ namespace secure
 				byteIn[0] = 0xEF;		// UTF-8 byte order mark
 				byteIn[1] = 0xBB;
 				byteIn[2] = 0xBF;
-				Array.Copy(bIn, 0, byteIn, 3, fileIn.Length);
+				Array.Copy(bIn, 0, byteIn, CSecureConstants.UTF8_BOM_SIZE, fileIn.Length);
 				MemoryStream memoryStream_In = new MemoryStream(byteIn);
 				MemoryStream memoryStream_Out = new MemoryStream();
 				cryptoStream = new CryptoStream(memoryStream_Out, cryptoService.CreateEncryptor(), CryptoStreamMode.Write);
@@ -587,8 +587,8 @@ namespace secure
                     fileIn = new FileStream(filePath, FileMode.Open, FileAccess.Read);
                     bufferOut = memoryStream;		//this is the output stream in memory
 
-                    totalLen = fileIn.Length + 3;
-                    bufferOut.SetLength(totalLen + 3);
+                    totalLen = fileIn.Length + CSecureConstants.UTF8_BOM_SIZE;
+                    bufferOut.SetLength(totalLen + CSecureConstants.UTF8_BOM_SIZE);
                     cryptoService.Key = key;
                     cryptoService.IV = IV;
                     byte[] bInL = new byte[totalLen];
@@ -597,7 +597,7 @@ namespace secure
                     byteIn[0] = 0xEF;		// UTF-8 byte order mark
                     byteIn[1] = 0xBB;
                     byteIn[2] = 0xBF;
-                    Array.Copy(bInL, 0, byteIn, 3, fileIn.Length);
+                    Array.Copy(bInL, 0, byteIn, CSecureConstants.UTF8_BOM_SIZE, fileIn.Length);
 
                     MemoryStream ms = new MemoryStream();
                     GZipStream gZipStream = new GZipStream(ms, CompressionMode.Compress);
@@ -631,7 +631,7 @@ namespace secure
 
                     bufferOut = memoryStream;		//this is the output stream in memory
 
-                    totalLen = fileIn.Length + 3;
+                    totalLen = fileIn.Length + CSecureConstants.UTF8_BOM_SIZE;
                     bufferOut.SetLength(totalLen);
                     bufferOut.Position = 0;
                     cryptoService.Key = key;
@@ -642,7 +642,7 @@ namespace secure
                     byteIn[0] = 0xEF;		// UTF-8 byte order mark
                     byteIn[1] = 0xBB;
                     byteIn[2] = 0xBF;
-                    Array.Copy(bInL, 0, byteIn, 3, fileIn.Length);
+                    Array.Copy(bInL, 0, byteIn, CSecureConstants.UTF8_BOM_SIZE, fileIn.Length);
                     bufferIn = new MemoryStream(byteIn);
                     cryptoStream = new CryptoStream(bufferOut, cryptoService.CreateEncryptor(), CryptoStreamMode.Write);
 
@@ -701,11 +701,11 @@ namespace secure
                     fileOut.SetLength(0);
                     totalLen = memoryStream.Length;
                     memoryStream.SetLength(memoryStream.Length);
-                    byteIn = new byte[totalLen + 3];
+                    byteIn = new byte[totalLen + CSecureConstants.UTF8_BOM_SIZE];
                     byteIn[0] = 0xEF;		// UTF-8 byte order mark
                     byteIn[1] = 0xBB;
                     byteIn[2] = 0xBF;
-                    Array.Copy(memoryStream.ToArray(), 0, byteIn, 3, memoryStream.Length);
+                    Array.Copy(memoryStream.ToArray(), 0, byteIn, CSecureConstants.UTF8_BOM_SIZE, memoryStream.Length);
 
                     cryptoService.Key = key;
                     cryptoService.IV = IV;
@@ -744,11 +744,11 @@ namespace secure
                     fileOut.SetLength(0);
                     totalLen = memoryStream.Length;
                     memoryStream.SetLength(memoryStream.Length);
-                    byteIn = new byte[totalLen + 3];
+                    byteIn = new byte[totalLen + CSecureConstants.UTF8_BOM_SIZE];
                     byteIn[0] = 0xEF;		// UTF-8 byte order mark
                     byteIn[1] = 0xBB;
                     byteIn[2] = 0xBF;
-                    Array.Copy(memoryStream.ToArray(), 0, byteIn, 3, memoryStream.Length);
+                    Array.Copy(memoryStream.ToArray(), 0, byteIn, CSecureConstants.UTF8_BOM_SIZE, memoryStream.Length);
                     cryptoService.Key = key;
                     cryptoService.IV = IV;
                     bufferIn = new MemoryStream(byteIn);
@@ -806,12 +806,12 @@ namespace secure
                     bufferIn = memoryStreamIn;
                     bufferOut = memoryStreamOut;
                     totalLen = bufferIn.Length;
-                    bufferOut.SetLength(totalLen + 3);
+                    bufferOut.SetLength(totalLen + CSecureConstants.UTF8_BOM_SIZE);
                     byteIn = new byte[bufferOut.Length];
                     byteIn[0] = 0xEF;		// UTF-8 byte order mark
                     byteIn[1] = 0xBB;
                     byteIn[2] = 0xBF;
-                    Array.Copy(bufferIn.ToArray(), 0, byteIn, 3, bufferIn.Length);
+                    Array.Copy(bufferIn.ToArray(), 0, byteIn, CSecureConstants.UTF8_BOM_SIZE, bufferIn.Length);
                     cryptoService.Key = key;
                     cryptoService.IV = IV;
 
@@ -844,13 +844,13 @@ namespace secure
                     bufferIn = memoryStreamIn;
                     bufferOut = memoryStreamOut;
                     totalLen = bufferIn.Length;
-                    bufferOut.SetLength(totalLen + 3);
+                    bufferOut.SetLength(totalLen + CSecureConstants.UTF8_BOM_SIZE);
                     bufferOut.Position = 0;
                     byteIn = new byte[bufferOut.Length];
                     byteIn[0] = 0xEF;		// UTF-8 byte order mark
                     byteIn[1] = 0xBB;
                     byteIn[2] = 0xBF;
-                    Array.Copy(bufferIn.ToArray(), 0, byteIn, 3, bufferIn.Length);
+                    Array.Copy(bufferIn.ToArray(), 0, byteIn, CSecureConstants.UTF8_BOM_SIZE, bufferIn.Length);
                     cryptoService.Key = key;
                     cryptoService.IV = IV;
                     MemoryStream memoryStream_In = new MemoryStream(byteIn);
@@ -899,12 +899,12 @@ namespace secure
                 }
                 if (compress)
                 {
-                    totalLen = bufferIn.Length + 3;
+                    totalLen = bufferIn.Length + CSecureConstants.UTF8_BOM_SIZE;
                     byteIn = new byte[totalLen];
                     byteIn[0] = 0xEF;		// UTF-8 byte order mark
                     byteIn[1] = 0xBB;
                     byteIn[2] = 0xBF;
-                    Array.Copy(bufferIn, 0, byteIn, 3, bufferIn.Length);
+                    Array.Copy(bufferIn, 0, byteIn, CSecureConstants.UTF8_BOM_SIZE, bufferIn.Length);
                     cryptoService.Key = key;
                     cryptoService.IV = IV;
                     MemoryStream ms = new MemoryStream();
@@ -935,14 +935,14 @@ namespace secure
                 else
                 {
                     rdlen = length = 0;
-                    totalLen = bufferIn.Length + 3;
+                    totalLen = bufferIn.Length + CSecureConstants.UTF8_BOM_SIZE;
                     cryptoService.Key = key;
                     cryptoService.IV = IV;
                     byteIn = new byte[totalLen];
                     byteIn[0] = 0xEF;		// UTF-8 byte order mark
                     byteIn[1] = 0xBB;
                     byteIn[2] = 0xBF;
-                    Array.Copy(bufferIn, 0, byteIn, 3, bufferIn.Length);
+                    Array.Copy(bufferIn, 0, byteIn, CSecureConstants.UTF8_BOM_SIZE, bufferIn.Length);
                     MemoryStream bIn = new MemoryStream(byteIn);
                     MemoryStream bOut = new MemoryStream();
                     bOut.SetLength(byteIn.Length);
@@ -1002,14 +1002,14 @@ namespace secure
                 if (compress)
                 {
                     fileIn = new FileStream(fileName, FileMode.Open, FileAccess.Read);
-                    totalLen = fileIn.Length + 3;
+                    totalLen = fileIn.Length + CSecureConstants.UTF8_BOM_SIZE;
                     byte[] bInL = new byte[totalLen];
                     fileIn.Read(bInL, 0, Convert.ToInt32(fileIn.Length));
                     byteIn = new byte[totalLen];
                     byteIn[0] = 0xEF;		// UTF-8 byte order mark
                     byteIn[1] = 0xBB;
                     byteIn[2] = 0xBF;
-                    Array.Copy(bInL, 0, byteIn, 3, fileIn.Length);
+                    Array.Copy(bInL, 0, byteIn, CSecureConstants.UTF8_BOM_SIZE, fileIn.Length);
                     MemoryStream ms = new MemoryStream();
                     GZipStream gZipStream = new GZipStream(ms, CompressionMode.Compress);
                     gZipStream.Write(byteIn, 0, byteIn.Length);
@@ -1041,7 +1041,7 @@ namespace secure
                 {
                     fileIn = new FileStream(fileName, FileMode.Open, FileAccess.Read);
                     rdlen = length = 0;
-                    totalLen = fileIn.Length + 3;
+                    totalLen = fileIn.Length + CSecureConstants.UTF8_BOM_SIZE;
                     cryptoService.Key = key;
                     cryptoService.IV = IV;
                     byte[] bIn = new byte[totalLen];
@@ -1050,7 +1050,7 @@ namespace secure
                     byteIn[0] = 0xEF;		// UTF-8 byte order mark
                     byteIn[1] = 0xBB;
                     byteIn[2] = 0xBF;
-                    Array.Copy(bIn, 0, byteIn, 3, fileIn.Length);
+                    Array.Copy(bIn, 0, byteIn, CSecureConstants.UTF8_BOM_SIZE, fileIn.Length);
                     MemoryStream memoryStream_In = new MemoryStream(byteIn);
                     MemoryStream memoryStream_Out = new MemoryStream();
                     cryptoStream = new CryptoStream(memoryStream_Out, cryptoService.CreateEncryptor(), CryptoStreamMode.Write);
