@@ -336,19 +336,19 @@ namespace secure
 				byteIn[1] = 0xBB;
 				byteIn[2] = 0xBF;
 				Array.Copy(bufferIn, 0, byteIn, CSecureConstants.UTF8_BOM_SIZE, bufferIn.Length);
-				MemoryStream bIn = new MemoryStream(byteIn);
-				MemoryStream bOut = new MemoryStream();
-				bOut.SetLength(byteIn.Length);
-				cryptoStream = new CryptoStream(bOut, cryptoService.CreateEncryptor(),CryptoStreamMode.Write);
+				MemoryStream memoryStream_In = new MemoryStream(byteIn);
+				MemoryStream memoryStream_Out = new MemoryStream();
+				memoryStream_Out.SetLength(byteIn.Length);
+				cryptoStream = new CryptoStream(memoryStream_Out, cryptoService.CreateEncryptor(),CryptoStreamMode.Write);
 
 				while (rdlen < totalLen)
 				{
-					length = bIn.Read(this.bIn,0,CSecureConstants.READ_SIZE);
+					length = memoryStream_In.Read(this.bIn,0,CSecureConstants.READ_SIZE);
 					cryptoStream.Write(this.bIn,0,length);
 					rdlen += length;
 				}
 				cryptoStream.FlushFinalBlock();
-				bufferOut = bOut.ToArray();
+				bufferOut = memoryStream_Out.ToArray();
             }
             catch (CCustomException cEx)
             {
@@ -397,13 +397,13 @@ namespace secure
                 totalLen = fileIn.Length + CSecureConstants.UTF8_BOM_SIZE;
 				cryptoService.Key = key;
 				cryptoService.IV = IV;
-				byte[] bIn = new byte[totalLen];
-				fileIn.Read(bIn,0,Convert.ToInt32(fileIn.Length));
+				byte[] bInL = new byte[totalLen];
+				fileIn.Read(bInL,0,Convert.ToInt32(fileIn.Length));
 				byteIn = new byte [totalLen];
 				byteIn[0] = 0xEF;		// UTF-8 byte order mark
 				byteIn[1] = 0xBB;
 				byteIn[2] = 0xBF;
-				Array.Copy(bIn, 0, byteIn, CSecureConstants.UTF8_BOM_SIZE, fileIn.Length);
+				Array.Copy(bInL, 0, byteIn, CSecureConstants.UTF8_BOM_SIZE, fileIn.Length);
 				MemoryStream memoryStream_In = new MemoryStream(byteIn);
 				MemoryStream memoryStream_Out = new MemoryStream();
 				cryptoStream = new CryptoStream(memoryStream_Out, cryptoService.CreateEncryptor(), CryptoStreamMode.Write);
@@ -943,19 +943,19 @@ namespace secure
                     byteIn[1] = 0xBB;
                     byteIn[2] = 0xBF;
                     Array.Copy(bufferIn, 0, byteIn, CSecureConstants.UTF8_BOM_SIZE, bufferIn.Length);
-                    MemoryStream bIn = new MemoryStream(byteIn);
-                    MemoryStream bOut = new MemoryStream();
-                    bOut.SetLength(byteIn.Length);
-                    cryptoStream = new CryptoStream(bOut, cryptoService.CreateEncryptor(), CryptoStreamMode.Write);
+                    MemoryStream memoryStream_In = new MemoryStream(byteIn);
+                    MemoryStream memoryStream_Out = new MemoryStream();
+                    memoryStream_Out.SetLength(byteIn.Length);
+                    cryptoStream = new CryptoStream(memoryStream_Out, cryptoService.CreateEncryptor(), CryptoStreamMode.Write);
 
                     while (rdlen < totalLen)
                     {
-                        length = bIn.Read(this.bIn, 0, CSecureConstants.READ_SIZE);
+                        length = memoryStream_In.Read(this.bIn, 0, CSecureConstants.READ_SIZE);
                         cryptoStream.Write(this.bIn, 0, length);
                         rdlen += length;
                     }
                     cryptoStream.FlushFinalBlock();
-                    bufferOut = bOut.ToArray();
+                    bufferOut = memoryStream_Out.ToArray();
                 }
             }
             catch (CCustomException cEx)
@@ -1044,13 +1044,13 @@ namespace secure
                     totalLen = fileIn.Length + CSecureConstants.UTF8_BOM_SIZE;
                     cryptoService.Key = key;
                     cryptoService.IV = IV;
-                    byte[] bIn = new byte[totalLen];
-                    fileIn.Read(bIn, 0, Convert.ToInt32(fileIn.Length));
+                    byte[] bInL = new byte[totalLen];
+                    fileIn.Read(bInL, 0, Convert.ToInt32(fileIn.Length));
                     byteIn = new byte[totalLen];
                     byteIn[0] = 0xEF;		// UTF-8 byte order mark
                     byteIn[1] = 0xBB;
                     byteIn[2] = 0xBF;
-                    Array.Copy(bIn, 0, byteIn, CSecureConstants.UTF8_BOM_SIZE, fileIn.Length);
+                    Array.Copy(bInL, 0, byteIn, CSecureConstants.UTF8_BOM_SIZE, fileIn.Length);
                     MemoryStream memoryStream_In = new MemoryStream(byteIn);
                     MemoryStream memoryStream_Out = new MemoryStream();
                     cryptoStream = new CryptoStream(memoryStream_Out, cryptoService.CreateEncryptor(), CryptoStreamMode.Write);
