@@ -27,8 +27,8 @@ namespace secure
             }
             catch
             {
-                custom_exception.CCustomException si = new custom_exception.CCustomException(2385, "Secure", this.GetType().ToString() + ", CEncodeDecode", Environment.StackTrace.ToString());
-                throw si;
+                custom_exception.CCustomException cEx = new custom_exception.CCustomException(2385, "Secure", this.GetType().ToString() + ", CEncodeDecode", Environment.StackTrace.ToString());
+                throw cEx;
             }
         }
 
